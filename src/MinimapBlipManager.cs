@@ -70,7 +70,9 @@ public class MinimapBlipManager : MonoBehaviour
         }
 
         // Visibility is set before the prefab check, so it still applies when blips can't be made.
-        bool hasPlayers = activeShips.Length > 0;
+        // Despawned ships are still found until they are destroyed at the end of the frame, so the
+        // count decides.
+        bool hasPlayers = NetworkShipController.ActiveCount > 0;
         foreach (var go in minimapObjects)
             if (go != null) go.SetActive(hasPlayers);
 

@@ -33,7 +33,7 @@ namespace Unity.Netcode
         public bool StartClient() => Connect(_nextClientId++);
 
         // Stand-in call: a remote client connects to this host and its player spawns.
-        public NetworkObject ConnectRemoteClient() => SpawnPlayer(_nextClientId++);
+        public NetworkObject ConnectRemoteClient() => IsServer ? SpawnPlayer(_nextClientId++) : null;
 
         public void Shutdown()
         {
