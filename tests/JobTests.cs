@@ -1,10 +1,12 @@
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using Unity.Services.Authentication;
 using Unity.Services.Relay;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -71,10 +73,10 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Join_TheCodeOfAnotherCopy_MakesAClientWithItsShip()
+    public async Task Join_TheCodeOfAnotherCopy_MakesAClientWithItsShip()
     {
-        var allocation = RelayService.Instance.CreateAllocationAsync(7).Result;
-        Scene.JoinCode.text = RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId).Result;
+        var allocation = await RelayService.Instance.CreateAllocationAsync(7);
+        Scene.JoinCode.text = await RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId);
         Scene.Click("Join");
         Engine.Frame();
         Assert.True(Scene.Network.IsClient && !Scene.Network.IsServer);
@@ -112,7 +114,9 @@ public class JobTests : SceneTest
     {
         Host();
         Key();
+        var input = Ship.GetComponent<PlayerInput>();
         Scene.Click("MainMenu");
+        Assert.True(input.enabled);
         Engine.Frame();
         Assert.True(Scene.Menu.activeInHierarchy);
         Assert.False(Scene.Settings.activeInHierarchy);
@@ -154,6 +158,10 @@ public class JobTests : SceneTest
         Engine.Run(1f);
         Assert.True(Vector2.Dot(Ship.transform.up, Body.linearVelocity) < 0f);
         Assert.True(Body.linearVelocity.x < 7f);
+        Place(Ship, 0f, 0f, Vector2.zero);
+        Engine.Run(1f);
+        Assert.InRange(Ship.transform.position.y, -0.5f, 0.5f);
+        Assert.True(Ship.GetComponent<ParticleSystem>().isPlaying);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Reflection;
 using Unity.Netcode;
 using UnityEngine;
@@ -49,10 +48,10 @@ public class RuleTests : SceneTest
         var prefab = field.GetValue(blaster);
         field.SetValue(blaster, null);
         Press("Attack");
-        Assert.Empty(GameScene.Shown<Rigidbody2D>().Where(b => b.GetComponent<NetworkObject>() == null));
+        Assert.DoesNotContain(GameScene.Shown<Rigidbody2D>(), b => b.GetComponent<NetworkObject>() == null);
         field.SetValue(blaster, prefab);
         Press("Attack");
-        Assert.Single(GameScene.Shown<Rigidbody2D>().Where(b => b.GetComponent<NetworkObject>() == null));
+        Assert.Single(GameScene.Shown<Rigidbody2D>(), b => b.GetComponent<NetworkObject>() == null);
     }
 
     [Fact]
