@@ -15,7 +15,7 @@ namespace UnityEngine
             new List<(MonoBehaviour, IEnumerator, float, int)>();
         private static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
-        private static bool loaded;
+        internal static bool loaded;
         private static int frameCount;
         private static float fixedTime;
 
@@ -26,13 +26,13 @@ namespace UnityEngine
         // LateUpdate and the destroys that are due. The first frame loads the scene (Awake, OnEnable).
         public static void Frame(float dt = 1f / 60f)
         {
+            if (!loaded)
+                foreach (var go in scene.Where(g => g.activeInHierarchy).ToList())
+                    foreach (var c in go.components.ToList()) Wake(c);
             loaded = true;
             frameCount++;
             Time.deltaTime = dt;
             Time.time += dt;
-            foreach (var go in scene.ToList())
-                if (go.activeInHierarchy)
-                    foreach (var c in go.components.ToList()) Wake(c);
             while (fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
             {
                 fixedTime += Time.fixedDeltaTime;

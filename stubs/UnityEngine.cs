@@ -65,12 +65,14 @@ namespace UnityEngine
                 if (go.inScene && was != go.activeInHierarchy) Engine.SetLive(go, !was);
         }
 
-        // Components added while the scene is built wake when it loads, on the first frame.
+        // Components added while the scene is built wake when it loads, on the first frame; later
+        // ones at once.
         public T AddComponent<T>() where T : Component
         {
             var c = (T)Activator.CreateInstance(typeof(T), true);
             c.gameObject = this;
             components.Add(c);
+            if (Engine.loaded && inScene && activeInHierarchy) Engine.Wake(c);
             return c;
         }
 
