@@ -55,8 +55,9 @@ public class MinimapBlipManager : MonoBehaviour
 
     private void Reconcile()
     {
-        // Remove blips for ships that are no longer registered.
-        var activeShips = FindObjectsByType<NetworkShipController>(FindObjectsSortMode.None);
+        // Remove blips for ships that are no longer registered. A despawning ship is still found
+        // until it is destroyed at the end of the frame, so only spawned ships count.
+        var activeShips = System.Array.FindAll(FindObjectsByType<NetworkShipController>(FindObjectsSortMode.None), ship => ship.IsSpawned);
         // Stale keys are gathered first because removing from _blips while enumerating Keys
         // throws.
         List<NetworkShipController> stale = new List<NetworkShipController>();
@@ -70,9 +71,7 @@ public class MinimapBlipManager : MonoBehaviour
         }
 
         // Visibility is set before the prefab check, so it still applies when blips can't be made.
-        // Despawned ships are still found until they are destroyed at the end of the frame, so the
-        // count decides.
-        bool hasPlayers = NetworkShipController.ActiveCount > 0;
+        bool hasPlayers = activeShips.Length > 0;
         foreach (var go in minimapObjects)
             if (go != null) go.SetActive(hasPlayers);
 

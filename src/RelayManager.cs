@@ -58,9 +58,7 @@ public class RelayManager : MonoBehaviour
             // "dtls" protocol as the join path.
             transport.SetRelayServerData(AllocationUtils.ToRelayServerData(allocation, "dtls"));
 
-            // The return value of StartHost is not checked, so OnConnected fires even if it
-            // returns false.
-            NetworkManager.Singleton.StartHost();
+            if (!NetworkManager.Singleton.StartHost()) { OnFailed?.Invoke("Host failed."); return; }
 
             JoinCode = joinCode;
             OnJoinCodeReady?.Invoke(joinCode);
@@ -80,7 +78,7 @@ public class RelayManager : MonoBehaviour
             // Bypasses Relay, so there is no join code; peers connect directly to port 7777.
             transport.SetConnectionData("127.0.0.1", 7777);
 
-            NetworkManager.Singleton.StartHost();
+            if (!NetworkManager.Singleton.StartHost()) { OnFailed?.Invoke("Local host failed."); return; }
             JoinCode = null;
             OnConnected?.Invoke();
         }

@@ -99,6 +99,7 @@ namespace Unity.Netcode
         public NetworkObject NetworkObject => GetComponent<NetworkObject>();
         public bool IsOwner => NetworkManager != null && NetworkObject.OwnerClientId == NetworkManager.LocalClientId;
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
+        public bool IsSpawned => NetworkObject.IsSpawned;
 
         public virtual void OnNetworkSpawn() { }
         public virtual void OnNetworkDespawn() { }

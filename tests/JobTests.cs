@@ -207,7 +207,7 @@ public class JobTests : SceneTest
     {
         Assert.False(Scene.MinimapCamera.activeInHierarchy);
         Host();
-        Scene.Network.ConnectRemoteClient();
+        var remote = Scene.Network.ConnectRemoteClient();
         Engine.Frame();
         Assert.Equal(30f, Scene.MinimapCamera.GetComponent<Camera>().orthographicSize);
         Assert.Equal(Position(Ship), Position(Scene.MinimapCamera.transform));
@@ -215,6 +215,9 @@ public class JobTests : SceneTest
         Assert.Equal(2, blips.Count);
         Assert.Single(blips, c => c.b > c.r);
         Assert.Single(blips, c => c.r > c.b);
+        remote.Despawn();
+        Engine.Frame();
+        Assert.Single(GameScene.Shown<MinimapBlip>());
     }
 
     [Fact]
