@@ -58,8 +58,7 @@ public class NetworkShipController : NetworkBehaviour
 
             SettingsScreen.OnPauseToggled += OnPauseToggled;
             
-            CameraController cameraController = Camera.main?.GetComponent<CameraController>();
-            cameraController?.SetTarget(transform);
+            Camera.main?.GetComponent<CameraController>()?.SetTarget(transform);
         }
         
         // Only one AudioListener should be active, so only the owned ship keeps its listener.

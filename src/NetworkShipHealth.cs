@@ -53,10 +53,9 @@ public class NetworkShipHealth : NetworkBehaviour
         if (deathParticlePrefab != null)
         {
             GameObject particle = Instantiate(deathParticlePrefab, transform.position, Quaternion.identity);
-            NetworkObject netObj = particle.GetComponent<NetworkObject>();
             // The particle is only network-spawned if its prefab has a NetworkObject; otherwise it
             // exists only on the server.
-            netObj?.Spawn();
+            particle.GetComponent<NetworkObject>()?.Spawn();
         }
 
         OnDeathClientRpc(transform.position);

@@ -69,10 +69,9 @@ public class ShipBounce : NetworkBehaviour
     [ServerRpc(RequireOwnership = true)]
     private void ApplyBounceServerRpc(ulong targetNetworkObjectId, Vector2 deltaV)
     {
-        NetworkManager nm = NetworkManager;
-        if (nm == null || !nm.IsListening) return;
+        if (NetworkManager == null || !NetworkManager.IsListening) return;
 
-        if (!nm.SpawnManager.SpawnedObjects.TryGetValue(targetNetworkObjectId, out NetworkObject targetNO))
+        if (!NetworkManager.SpawnManager.SpawnedObjects.TryGetValue(targetNetworkObjectId, out NetworkObject targetNO))
             return;
 
         var target = targetNO.GetComponent<ShipBounce>();
@@ -99,8 +98,7 @@ public class ShipBounce : NetworkBehaviour
     [ClientRpc]
     public void ApplyBounceClientRpc(Vector2 deltaV, ClientRpcParams clientRpcParams = default)
     {
-        NetworkManager nm = NetworkManager;
-        if (nm == null || !nm.IsListening) return;
+        if (NetworkManager == null || !NetworkManager.IsListening) return;
 
         // This adds to the target's current velocity, not to its velocity before contact.
         _rb.linearVelocity += deltaV;
