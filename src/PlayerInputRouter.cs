@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 
 /// <summary>
 /// Forwards Input System actions to the ship and weapon. It is enabled only on the owner by
@@ -71,10 +70,7 @@ public class PlayerInputRouter : MonoBehaviour
         _controlEnabled = enabled;
         
         if (!enabled)
-        {
             _shipController.StopAllInput();
-            return;
-        }
     }
 
     private void OnMove(InputAction.CallbackContext ctx)
